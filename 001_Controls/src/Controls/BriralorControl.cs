@@ -1,0 +1,9 @@
+namespace Telvotia.Controls
+{
+    public interface BriralorControl
+    {
+        string GetSpecialTag();
+        object GetCurrentVal();
+        void SetCurrentVal(object value);
+    }
+}
