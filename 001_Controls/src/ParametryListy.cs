@@ -8,6 +8,7 @@ namespace Telvotia.Grid
         public BriralorGrid m_grid;
         private ListBox lstKolumny;
         private PropertyGrid propKolumna;
+        private PropertyGrid propStyl;
         private Button btnOK;
         private Button btnCancel;
 
@@ -20,6 +21,7 @@ namespace Telvotia.Grid
         {
             this.lstKolumny = new System.Windows.Forms.ListBox();
             this.propKolumna = new System.Windows.Forms.PropertyGrid();
+            this.propStyl = new System.Windows.Forms.PropertyGrid();
             this.btnOK = new System.Windows.Forms.Button();
             this.btnCancel = new System.Windows.Forms.Button();
             this.SuspendLayout();
@@ -36,15 +38,22 @@ namespace Telvotia.Grid
             //
             this.propKolumna.Location = new System.Drawing.Point(198, 12);
             this.propKolumna.Name = "propKolumna";
-            this.propKolumna.Size = new System.Drawing.Size(330, 368);
+            this.propKolumna.Size = new System.Drawing.Size(330, 180);
             this.propKolumna.TabIndex = 1;
+            //
+            // propStyl
+            //
+            this.propStyl.Location = new System.Drawing.Point(198, 200);
+            this.propStyl.Name = "propStyl";
+            this.propStyl.Size = new System.Drawing.Size(330, 180);
+            this.propStyl.TabIndex = 2;
             //
             // btnOK
             //
             this.btnOK.Location = new System.Drawing.Point(372, 388);
             this.btnOK.Name = "btnOK";
             this.btnOK.Size = new System.Drawing.Size(75, 23);
-            this.btnOK.TabIndex = 2;
+            this.btnOK.TabIndex = 3;
             this.btnOK.Text = "OK";
             this.btnOK.UseVisualStyleBackColor = true;
             this.btnOK.Click += new System.EventHandler(this.btnOK_Click);
@@ -55,7 +64,7 @@ namespace Telvotia.Grid
             this.btnCancel.Location = new System.Drawing.Point(453, 388);
             this.btnCancel.Name = "btnCancel";
             this.btnCancel.Size = new System.Drawing.Size(75, 23);
-            this.btnCancel.TabIndex = 3;
+            this.btnCancel.TabIndex = 4;
             this.btnCancel.Text = "Anuluj";
             this.btnCancel.UseVisualStyleBackColor = true;
             //
@@ -66,6 +75,7 @@ namespace Telvotia.Grid
             this.ClientSize = new System.Drawing.Size(540, 420);
             this.Controls.Add(this.lstKolumny);
             this.Controls.Add(this.propKolumna);
+            this.Controls.Add(this.propStyl);
             this.Controls.Add(this.btnOK);
             this.Controls.Add(this.btnCancel);
             this.Name = "ParametryListy";
@@ -85,6 +95,7 @@ namespace Telvotia.Grid
         private void lstKolumny_SelectedIndexChanged(object sender, EventArgs e)
         {
             this.propKolumna.SelectedObject = m_grid.Columns[this.lstKolumny.SelectedIndex];
+            this.propStyl.SelectedObject = m_grid.Columns[this.lstKolumny.SelectedIndex].DefaultCellStyle;
         }
 
         private void btnOK_Click(object sender, EventArgs e)
