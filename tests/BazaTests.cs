@@ -168,6 +168,7 @@ namespace Telvotia.Tests
             Assert.Equal(1, grid.Rows.Count);
             Assert.Equal("SERYJNY", grid.Rows[0].Cells["kh_Symbol"].Value);
             okno.Close();
+            Assert.NotNull(Registry.CurrentUser.OpenSubKey("Software\\Telvotia\\" + BriralorApplication.getInstance().GetName() + "\\OknoGlowne").GetValue("kh_Symbol"));
         }
     }
 }
