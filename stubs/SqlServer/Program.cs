@@ -265,20 +265,25 @@ namespace SqlServer
                 vars[argVars[2]] = Scalar("SELECT COALESCE(MAX(" + strIdColumn + "), 0) + 1 FROM " + strTable);
                 return;
             }
-            using SqliteCommand cmd = new SqliteCommand("SELECT params, body FROM sysprocedures WHERE name = @n COLLATE NOCASE", _db);
-            cmd.Parameters.AddWithValue("@n", strProc);
-            using SqliteDataReader r = cmd.ExecuteReader();
-            if (!r.Read())
+            string strParams, strBody;
+            using (SqliteCommand cmd = new SqliteCommand("SELECT params, body FROM sysprocedures WHERE name = @n COLLATE NOCASE", _db))
             {
-                throw new Exception("Could not find stored procedure '" + strProc + "'.");
+                cmd.Parameters.AddWithValue("@n", strProc);
+                using SqliteDataReader r = cmd.ExecuteReader();
+                if (!r.Read())
+                {
+                    throw new Exception("Could not find stored procedure '" + strProc + "'.");
+                }
+                strParams = r.GetString(0);
+                strBody = r.GetString(1).Trim();
             }
-            string[] parametry = r.GetString(0).Split(',', StringSplitOptions.RemoveEmptyEntries);
+            string[] parametry = strParams.Split(',', StringSplitOptions.RemoveEmptyEntries);
             Dictionary<string, object> locals = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             for (int i = 0; i < parametry.Length; i++)
             {
                 locals[parametry[i]] = i < args.Count ? args[i] : null;
             }
-            string strBody = Regex.Replace(r.GetString(1).Trim(), @"^BEGIN\b(.*)\bEND$", "$1", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            strBody = Regex.Replace(strBody, @"^BEGIN\b(.*)\bEND$", "$1", RegexOptions.IgnoreCase | RegexOptions.Singleline);
             foreach (string strStatement in strBody.Split('\n', ';'))
             {
                 if (strStatement.Trim() != "")
