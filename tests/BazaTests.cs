@@ -151,6 +151,9 @@ namespace Telvotia.Tests
                 grid.SetQuery("SELECT * FROM brak_tabeli");
                 grid.RefreshGrid(conn);
                 Assert.Contains("BŁĄD przy odświeżaniu grida: \nSELECT * FROM brak_tabeli", Pomoc.Log("Errors.txt").Substring(strPrzed.Length));
+                strPrzed = Pomoc.Log("Errors.txt");
+                grid.RefreshGridNoTimeout(conn);
+                Assert.Contains("BŁĄD przy odświeżaniu grida: \nSELECT * FROM brak_tabeli", Pomoc.Log("Errors.txt").Substring(strPrzed.Length));
             }
         }
 

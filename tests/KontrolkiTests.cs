@@ -127,6 +127,9 @@ namespace Telvotia.Tests
                 Assert.Equal("Symbol\tKwota\t\r\nB\t" + 1234.5m + "\t\r\nA\t" + 10m + "\t\r\n", Clipboard.GetText());
                 grid.copyToClipboardDisplayed();
                 Assert.Equal("Symbol\tKwota\t\r\nB\t" + 1234.5m.ToString("n2") + "\t\r\nA\t" + 10m.ToString("n2") + "\t\r\n", Clipboard.GetText());
+                grid.AllowUserToAddRows = true;
+                grid.copyToClipboard();
+                Assert.EndsWith("A\t" + 10m + "\t\r\n\t\t\r\n", Clipboard.GetText());
             }
         }
 

@@ -93,6 +93,7 @@ namespace Telvotia.Grid
             }
             catch (Exception)
             {
+                BriralorLog.getInstance().SimpleWriteToLogAppend("BŁĄD przy odświeżaniu grida: \n" + strSqlQuery, "Errors.txt", 0, true);
             }
         }
 
@@ -326,7 +327,7 @@ namespace Telvotia.Grid
                             }
                             else
                             {
-                                strTemp.Append(row.Cells[i].Value.ToString() + "\t");
+                                strTemp.Append(Convert.ToString(row.Cells[i].Value) + "\t");
                             }
                         }
                     }
