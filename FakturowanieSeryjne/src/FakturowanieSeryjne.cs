@@ -25,29 +25,29 @@ namespace FakturowanieSeryjne
                 Sql.UpdateObjectInDB("briralor_WystawioneFSSeryjne", _WystawioneFS, conn);
             }
 
-            string _NowaTabela = " CREATE TABLE briralor_WystawionoZWzoru( \n" +
+            string _WystawionoZWzoru = " CREATE TABLE briralor_WystawionoZWzoru( \n" +
                                                   " [twwyst_Id] [int] IDENTITY(1,1) NOT NULL, \n" +
                                                   " [twwyst_IdWzoru] [int] NOT NULL, \n" +
                                                   " [twwyst_Data] [DATETIME] NOT NULL )";
             if (!Sql.ExistsInDB("briralor_WystawionoZWzoru",conn))
             {
-                Sql.UpdateObjectInDB("briralor_WystawionoZWzoru", _NowaTabela, conn);
+                Sql.UpdateObjectInDB("briralor_WystawionoZWzoru", _WystawionoZWzoru, conn);
             }
 
-            string _NowaTabela2 = " CREATE TABLE [dbo].[briralor_KontrahentFSeryjna]( \n"+
+            string _KontrahentFSeryjna = " CREATE TABLE [dbo].[briralor_KontrahentFSeryjna]( \n"+
                     "    [fserk_Id] [int] IDENTITY(1,1) NOT NULL, \n" +
                     "    [fserk_IdKontrahenta] [int] NOT NULL, \n" +
                     "    [fserk_IdWzoru] [int] NOT NULL \n" +
                     ") ";
             if (!Sql.ExistsInDB("briralor_KontrahentFSeryjna",conn))
             {
-                Sql.UpdateObjectInDB("briralor_KontrahentFSeryjna", _NowaTabela2, conn);
+                Sql.UpdateObjectInDB("briralor_KontrahentFSeryjna", _KontrahentFSeryjna, conn);
             }
 
 
             //procedury
 
-            string _CreateCechaProc = "CREATE procedure spDodajCecheKontrahentowi(@IdKontrahenta INT,@IdCechy INT) \n" +
+            string _DodajCecheKontrahentowiProc = "CREATE procedure spDodajCecheKontrahentowi(@IdKontrahenta INT,@IdCechy INT) \n" +
             "AS  \n" +
             "BEGIN   \n" +
             "    declare @Id As INT  \n" +
@@ -56,10 +56,10 @@ namespace FakturowanieSeryjne
             "END  ";
             if (!Sql.ExistsInDB("spDodajCecheKontrahentowi",conn))
             {
-                Sql.UpdateObjectInDB("spDodajCecheKontrahentowi", _CreateCechaProc, conn);
+                Sql.UpdateObjectInDB("spDodajCecheKontrahentowi", _DodajCecheKontrahentowiProc, conn);
             }
 
-            string _CreateCechaProc2 =
+            string _DodajCecheKontrahentaProc =
             "CREATE procedure spDodajCecheKontrahenta(@Cecha VARCHAR(50))   \n" +
             "AS    \n" +
             "BEGIN     \n" +
@@ -69,10 +69,10 @@ namespace FakturowanieSeryjne
             "END  ";
             if (!Sql.ExistsInDB("spDodajCecheKontrahenta",conn))
             {
-                Sql.UpdateObjectInDB("spDodajCecheKontrahenta", _CreateCechaProc2, conn);
+                Sql.UpdateObjectInDB("spDodajCecheKontrahenta", _DodajCecheKontrahentaProc, conn);
             }
 
-            string _CreateCechaProc3 =
+            string _DodajKategorieProc =
             "CREATE procedure spDodajKategorie(@Kategoria VARCHAR(50),@Podtytul VARCHAR(50))   \n" +
             "AS    \n" +
             "BEGIN     \n" +
@@ -82,7 +82,7 @@ namespace FakturowanieSeryjne
             "END  ";
             if (!Sql.ExistsInDB("spDodajKategorie",conn))
             {
-                Sql.UpdateObjectInDB("spDodajKategorie", _CreateCechaProc3, conn);
+                Sql.UpdateObjectInDB("spDodajKategorie", _DodajKategorieProc, conn);
             }
         }
         public static void Initialize(SqlConnection conn)
