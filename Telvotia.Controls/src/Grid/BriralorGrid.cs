@@ -28,9 +28,9 @@ namespace Telvotia.Grid
 
         public void Parametry()
         {
-            ParametryListy parametrFrom = new ParametryListy();
-            parametrFrom.m_grid = this;
-            parametrFrom.ShowDialog();
+            ParametryListy parametryForm = new ParametryListy();
+            parametryForm.m_grid = this;
+            parametryForm.ShowDialog();
         }
 
 
@@ -51,7 +51,7 @@ namespace Telvotia.Grid
 
             catch (Exception e)
             {
-                return e.Message.ToString();
+                return e.Message;
             }
         }
 
@@ -116,11 +116,11 @@ namespace Telvotia.Grid
             rk = rk.OpenSubKey(_keyName, true);
             foreach (DataGridViewColumn c in this.Columns)
             {
-                rk.SetValue(c.Name.ToString().Replace(" ", "_"), c.Width);
+                rk.SetValue(c.Name.Replace(" ", "_"), c.Width);
             }
             if (this.SortedColumn != null)
             {
-                rk.SetValue("SortColumn", this.SortedColumn.Name.ToString());
+                rk.SetValue("SortColumn", this.SortedColumn.Name);
                 rk.SetValue("SortOrder", this.SortOrder.ToString());
             }
         }
@@ -143,7 +143,7 @@ namespace Telvotia.Grid
                     {
                     }
                 }
-                if (c.Name.ToString() == strSortColumn)
+                if (c.Name == strSortColumn)
                 {
                     string strSortOrder = rk.GetValue("SortOrder", "Ascending").ToString();
                     if (strSortOrder == "Ascending")
@@ -153,7 +153,7 @@ namespace Telvotia.Grid
                     else
                     {
                         this.Sort(c, ListSortDirection.Descending);
-                    };
+                    }
                 }
             }
         }
