@@ -56,7 +56,7 @@ namespace Telvotia.Forms
             this._objGT = null;
             this._bUzyjSfery = false;
             this._eSfera = InsERT.ProduktEnum.gtaProduktSubiekt;
-            this._type = 2;
+            this._type = SHOW_FILLED_DIALOG;
 
             InitializeComponent();
         }
@@ -392,7 +392,7 @@ namespace Telvotia.Forms
                 this.txtBaza.Text = baza;
                 this.txtUzytkownik.Text = uzytkownik;
                 this.txtHaslo.Text = haslo;
-                this.chAutentykacjaWindows.Checked = (autentykacja == 1 ? true : false);
+                this.chAutentykacjaWindows.Checked = autentykacja == 1;
             }
 
             if (this._bUzyjSfery == false)
